@@ -11,7 +11,17 @@ namespace TShockAPI
     {
         public static string SavePath = "tshock";
 
-        public static ConfigFile Config = new ConfigFile();
+        /// <summary>The server's settings: config.json in the save folder when it exists, else the defaults.</summary>
+        public static ConfigFile Config
+        {
+            get
+            {
+                string file = Path.Combine(SavePath, "config.json");
+                return File.Exists(file)
+                    ? Newtonsoft.Json.JsonConvert.DeserializeObject<ConfigFile>(File.ReadAllText(file))
+                    : new ConfigFile();
+            }
+        }
 
         public static readonly Log Log = new Log();
         public static readonly Utils Utils = new Utils();

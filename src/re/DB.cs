@@ -48,7 +48,7 @@ namespace re
             // Creates the table if absent and adds missing columns; existing rows are kept.
             sqlcreator.EnsureTableStructure(new SqlTable("Recovery",
                          new SqlColumn("ID", MySql.Data.MySqlClient.MySqlDbType.Int32) { Primary = true, Unique = true, Length = 7, AutoIncrement = true },//自增ID
-                new SqlColumn("User", MySql.Data.MySqlClient.MySqlDbType.Int32) { Length = 6 },//账户
+                new SqlColumn("User", MySql.Data.MySqlClient.MySqlDbType.Text) { Length = 6 },//账户
                          new SqlColumn("Integral", MySql.Data.MySqlClient.MySqlDbType.Int32) { Length = 255 }//积分
             ));
         }

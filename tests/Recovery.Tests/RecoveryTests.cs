@@ -157,4 +157,15 @@ public class RecoveryTests : IDisposable
         Assert.Contains("：60", Run("integral"));
     }
 
+    [Fact]
+    public void MySql_storage_keeps_the_points()
+    {
+        string config = Environment.GetEnvironmentVariable("RECOVERY_MYSQL_CONFIG");
+        Assert.False(string.IsNullOrEmpty(config), "RECOVERY_MYSQL_CONFIG must hold a config.json for MySQL (see README)");
+        File.WriteAllText(Path.Combine(TShock.SavePath, "config.json"), config);
+        Start("t" + DateTime.Now.Ticks, 300, 1);
+        Assert.Contains("当前拥有60积分", Run("recovery item 300"));
+        Assert.Contains("：60", Run("integral"));
+        Assert.False(File.Exists(Path.Combine(TShock.SavePath, "tshock.sqlite")));
+    }
 }
