@@ -58,23 +58,12 @@ namespace Terraria.ID
 
 namespace Terraria.Localization
 {
+    /// <summary>Only handed to SendData, which has nobody to send it to.</summary>
     public class NetworkText
     {
-        readonly string text;
-
-        NetworkText(string text)
-        {
-            this.text = text;
-        }
-
         public static NetworkText FromLiteral(string text)
         {
-            return new NetworkText(text);
-        }
-
-        public override string ToString()
-        {
-            return text;
+            return new NetworkText();
         }
     }
 }
