@@ -185,6 +185,7 @@ namespace Recovery
                             break;
                         }
                         bool s = false;
+                        bool listed = false;
                         for (int u = 0; u < Config.Broadcasts.Length; u++)
                         {
 
@@ -192,7 +193,7 @@ namespace Recovery
                             // written as decimal text, e.g. "300".
                             if (args.Parameters[1] == Config.Broadcasts[u].Name || args.Parameters[1] == Convert.ToString(Config.Broadcasts[u].Id))
                             {
-
+                                listed = true;
                                 // Only the 50 main inventory slots are searched; only the first
                                 // matching slot gives up an item, once per config entry.
                                 for (int i = 0; i < 50; i++)
@@ -221,8 +222,12 @@ namespace Recovery
                           
                             }
                         // s holds the result of the last config entry checked, so a match on an
-                        // earlier entry can still be followed by this message.
-                        if (s == false)
+                        // earlier entry can still be followed by the not-in-bag message.
+                        if (listed == false)
+                        {
+                            args.Player.SendErrorMessage("回收列表中没有该物品！");
+                        }
+                        else if (s == false)
                         {
                             args.Player.SendErrorMessage("您背包中没有该物品！");
                         }
@@ -271,11 +276,13 @@ namespace Recovery
                             break;
                         }
                         bool s = false;
+                        bool listed = false;
                         for (int u = 0; u < Config.Broadcasts.Length; u++)
                         {
                            
                             if (args.Parameters[1] == Config.Broadcasts[u].Name || args.Parameters[1] == Convert.ToString(Config.Broadcasts[u].Id))
                             {
+                                listed = true;
                                 // The balance is checked before a free slot is found, so a full
                                 // inventory costs nothing.
                                 if (re.DB.QueryIntegral(args.Player.Name) < Config.Broadcasts[u].V)
@@ -306,7 +313,11 @@ namespace Recovery
                             }
                             
                         }
-                         if (s == false)
+                         if (listed == false)
+                         {
+                            args.Player.SendErrorMessage("兑换列表中没有该物品！");
+                         }
+                         else if (s == false)
                              {
                             args.Player.SendErrorMessage("你的背包没有足够空间！");
                         }
