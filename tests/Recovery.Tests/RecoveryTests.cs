@@ -80,7 +80,7 @@ public class RecoveryTests : IDisposable
         Console.SetError(console);
         Assert.Contains("[Recovery] An exception occurred", log.ToString());
         Assert.Equal("", Run("recovery list"));
-        Assert.Contains("您背包中没有该物品", Run("recovery item 300"));
+        Assert.Contains("回收列表中没有该物品", Run("recovery item 300"));
         Assert.Equal(1, player.inventory[0].stack);
     }
 
