@@ -149,8 +149,8 @@ namespace Recovery
             
             }
 
-            Commands.ChatCommands.Add(new Command("recovery.r", Rr, "recovery", "回收") { HelpText = " 回收物品" });
-            Commands.ChatCommands.Add(new Command("recovery.exchange", Re, "exchange", "兑换") { HelpText = " 兑换物品" });
+            Commands.ChatCommands.Add(new Command("recovery.r", Recover, "recovery", "回收") { HelpText = " 回收物品" });
+            Commands.ChatCommands.Add(new Command("recovery.exchange", Exchange, "exchange", "兑换") { HelpText = " 兑换物品" });
             // Balance lookup uses the same permission as exchange, so any player who can buy can
             // also see their points.
             Commands.ChatCommands.Add(new Command("recovery.exchange", Query, "integral", "积分") { HelpText = " 兑换物品" });
@@ -161,7 +161,7 @@ namespace Recovery
         /// Handler for /recovery: "list" shows values; "item &lt;name or id&gt;" removes one item
         /// and credits its points.
         /// </summary>
-        private void Rr(CommandArgs args)
+        private void Recover(CommandArgs args)
         {
             if (args.Parameters.Count < 1)
             {
@@ -251,7 +251,7 @@ namespace Recovery
         /// Handler for /exchange: "list" shows prices; "item &lt;name or id&gt;" spends points for
         /// one item placed in an empty slot.
         /// </summary>
-        private void Re(CommandArgs args)
+        private void Exchange(CommandArgs args)
         {
             if (args.Parameters.Count < 1)
             {
