@@ -184,7 +184,7 @@ namespace Recovery
                             args.Player.SendErrorMessage("请输入正确的参数！");
                             break;
                         }
-                        bool s = false;
+                        bool done = false;
                         bool listed = false;
                         for (int u = 0; u < Config.Broadcasts.Length; u++)
                         {
@@ -211,23 +211,23 @@ namespace Recovery
                                         re.DB.Adduser(args.Player.Name);
                                         re.DB.UpIntegral(args.Player.Name, Config.Broadcasts[u].V);
                                         args.Player.SendErrorMessage("您已将" + Config.Broadcasts[u].Name+ "兑换为"+ Config.Broadcasts[u].V+"积分,当前拥有" +re.DB.QueryIntegral(args.Player.Name)+"积分");
-                                        s = true;
+                                        done = true;
                                         break;
                                     }
                                     else
-                                    s = false;
+                                    done = false;
                                     
                                 }
                             }
                           
                             }
-                        // s holds the result of the last config entry checked, so a match on an
+                        // done holds the result of the last config entry checked, so a match on an
                         // earlier entry can still be followed by the not-in-bag message.
                         if (listed == false)
                         {
                             args.Player.SendErrorMessage("回收列表中没有该物品！");
                         }
-                        else if (s == false)
+                        else if (done == false)
                         {
                             args.Player.SendErrorMessage("您背包中没有该物品！");
                         }
@@ -275,7 +275,7 @@ namespace Recovery
                             args.Player.SendErrorMessage("请输入正确的参数！");
                             break;
                         }
-                        bool s = false;
+                        bool done = false;
                         bool listed = false;
                         for (int u = 0; u < Config.Broadcasts.Length; u++)
                         {
@@ -287,7 +287,7 @@ namespace Recovery
                                 // inventory costs nothing.
                                 if (re.DB.QueryIntegral(args.Player.Name) < Config.Broadcasts[u].V)
                                 {
-                                    s = true;
+                                    done = true;
 
                                     args.Player.SendErrorMessage("您的积分不够兑换该物品，您的积分为：" + re.DB.QueryIntegral(args.Player.Name));
                                     break;
@@ -303,11 +303,11 @@ namespace Recovery
                                         // together or neither does.
                                         re.DB.DownIntegral(args.Player.Name, Config.Broadcasts[u].V);
                                         args.Player.SendErrorMessage("您使用"+ Config.Broadcasts[u].V+ "积分兑换物品" + Config.Broadcasts[u].Name +",您剩余" + re.DB.QueryIntegral(args.Player.Name) + "积分");
-                                        s = true;
+                                        done = true;
                                         break;
                                     }
                                     else
-                                        s = false;
+                                        done = false;
                                     
                                 }
                             }
@@ -317,7 +317,7 @@ namespace Recovery
                          {
                             args.Player.SendErrorMessage("兑换列表中没有该物品！");
                          }
-                         else if (s == false)
+                         else if (done == false)
                              {
                             args.Player.SendErrorMessage("你的背包没有足够空间！");
                         }
