@@ -198,14 +198,11 @@ namespace Recovery
                                 // matching slot gives up an item, once per config entry.
                                 for (int i = 0; i < 50; i++)
                                 {
-                                   int z= Config.Broadcasts[u].Id;
-                                    if (args.TPlayer.inventory[i].type == z)
+                                    if (args.TPlayer.inventory[i].type == Config.Broadcasts[u].Id)
                                     {
                                         // Takes one item from the stack; a stack of 1 becomes 0,
                                         // which leaves an empty slot.
-                                        int Stack = (args.TPlayer.inventory[i].stack) - 1;
-
-                                        PlayItemSet(args.Player.Index,i,  z,Stack);
+                                        PlayItemSet(args.Player.Index,i,  Config.Broadcasts[u].Id, args.TPlayer.inventory[i].stack - 1);
                                         // The row has to exist before the increment, otherwise the
                                         // UPDATE changes nothing.
                                         re.DB.Adduser(args.Player.Name);
