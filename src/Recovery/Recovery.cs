@@ -341,25 +341,25 @@ namespace Recovery
         }
 
         /// <summary>
-        /// Replaces one slot of player ID with Item at the given stack and syncs that slot to every
-        /// client. Slot numbers run through main inventory, armor, dye, misc-equip and misc-dye
-        /// slots in that order.
+        /// Replaces one slot of player ID with an item of type itemId at the given stack and syncs
+        /// that slot to every client. Slot numbers run through main inventory, armor, dye,
+        /// misc-equip and misc-dye slots in that order.
         /// </summary>
-        void PlayItemSet(int ID,int slot, int Item,int stack)
+        void PlayItemSet(int ID,int slot, int itemId,int stack)
         {
             TSPlayer t = new TSPlayer(ID);
             int index;
-            Terraria.Item item = TShock.Utils.GetItemById(Item);
+            Item item = TShock.Utils.GetItemById(itemId);
             item.stack = stack;
             if (slot < NetItem.InventorySlots)
             {
 
-                index = (int)slot;
+                index = slot;
                 t.TPlayer.inventory[slot] = item;
                 // The first send goes to all clients and the second to the owning player, so both
                 // the owner and other players see the slot change.
-                NetMessage.SendData((int)PacketTypes.PlayerSlot, -1, -1, NetworkText.FromLiteral(t.TPlayer.inventory[index].Name), t.Index, (float)slot, (float)t.TPlayer.inventory[index].prefix);
-                NetMessage.SendData((int)PacketTypes.PlayerSlot, t.Index, -1, NetworkText.FromLiteral(t.TPlayer.inventory[index].Name), t.Index, (float)slot, (float)t.TPlayer.inventory[index].prefix);
+                NetMessage.SendData((int)PacketTypes.PlayerSlot, -1, -1, NetworkText.FromLiteral(t.TPlayer.inventory[index].Name), t.Index, slot, t.TPlayer.inventory[index].prefix);
+                NetMessage.SendData((int)PacketTypes.PlayerSlot, t.Index, -1, NetworkText.FromLiteral(t.TPlayer.inventory[index].Name), t.Index, slot, t.TPlayer.inventory[index].prefix);
 
             }
             else if (slot < NetItem.InventorySlots + NetItem.ArmorSlots)
@@ -368,32 +368,32 @@ namespace Recovery
                 // InventorySlots gives the armor array index.
                 index = slot - NetItem.InventorySlots;
                 t.TPlayer.armor[index] = item;
-                NetMessage.SendData((int)PacketTypes.PlayerSlot, -1, -1, NetworkText.FromLiteral(t.TPlayer.armor[index].Name), t.Index, (float)slot, (float)t.TPlayer.armor[index].prefix);
-                NetMessage.SendData((int)PacketTypes.PlayerSlot, t.Index, -1, NetworkText.FromLiteral(t.TPlayer.armor[index].Name), t.Index, (float)slot, (float)t.TPlayer.armor[index].prefix);
+                NetMessage.SendData((int)PacketTypes.PlayerSlot, -1, -1, NetworkText.FromLiteral(t.TPlayer.armor[index].Name), t.Index, slot, t.TPlayer.armor[index].prefix);
+                NetMessage.SendData((int)PacketTypes.PlayerSlot, t.Index, -1, NetworkText.FromLiteral(t.TPlayer.armor[index].Name), t.Index, slot, t.TPlayer.armor[index].prefix);
 
             }
             else if (slot < NetItem.InventorySlots + NetItem.ArmorSlots + NetItem.DyeSlots)
             {
                 index = slot - (NetItem.InventorySlots + NetItem.ArmorSlots);
                 t.TPlayer.dye[index] = item;
-                NetMessage.SendData((int)PacketTypes.PlayerSlot, -1, -1, NetworkText.FromLiteral(t.TPlayer.dye[index].Name), t.Index, (float)slot, (float)t.TPlayer.dye[index].prefix);
-                NetMessage.SendData((int)PacketTypes.PlayerSlot, t.Index, -1, NetworkText.FromLiteral(t.TPlayer.dye[index].Name), t.Index, (float)slot, (float)t.TPlayer.dye[index].prefix);
+                NetMessage.SendData((int)PacketTypes.PlayerSlot, -1, -1, NetworkText.FromLiteral(t.TPlayer.dye[index].Name), t.Index, slot, t.TPlayer.dye[index].prefix);
+                NetMessage.SendData((int)PacketTypes.PlayerSlot, t.Index, -1, NetworkText.FromLiteral(t.TPlayer.dye[index].Name), t.Index, slot, t.TPlayer.dye[index].prefix);
 
             }
             else if (slot < NetItem.InventorySlots + NetItem.ArmorSlots + NetItem.DyeSlots + NetItem.MiscEquipSlots)
             {
                 index = slot - (NetItem.InventorySlots + NetItem.ArmorSlots + NetItem.DyeSlots);
                 t.TPlayer.miscEquips[index] = item;
-                NetMessage.SendData((int)PacketTypes.PlayerSlot, -1, -1, NetworkText.FromLiteral(t.TPlayer.miscEquips[index].Name), t.Index, (float)slot, (float)t.TPlayer.miscEquips[index].prefix);
-                NetMessage.SendData((int)PacketTypes.PlayerSlot, t.Index, -1, NetworkText.FromLiteral(t.TPlayer.miscEquips[index].Name), t.Index, (float)slot, (float)t.TPlayer.miscEquips[index].prefix);
+                NetMessage.SendData((int)PacketTypes.PlayerSlot, -1, -1, NetworkText.FromLiteral(t.TPlayer.miscEquips[index].Name), t.Index, slot, t.TPlayer.miscEquips[index].prefix);
+                NetMessage.SendData((int)PacketTypes.PlayerSlot, t.Index, -1, NetworkText.FromLiteral(t.TPlayer.miscEquips[index].Name), t.Index, slot, t.TPlayer.miscEquips[index].prefix);
 
             }
             else if (slot < NetItem.InventorySlots + NetItem.ArmorSlots + NetItem.DyeSlots + NetItem.MiscEquipSlots + NetItem.MiscDyeSlots)
             {
                 index = slot - (NetItem.InventorySlots + NetItem.ArmorSlots + NetItem.DyeSlots + NetItem.MiscEquipSlots);
                 t.TPlayer.miscDyes[index] = item;
-                NetMessage.SendData((int)PacketTypes.PlayerSlot, -1, -1, NetworkText.FromLiteral(t.TPlayer.miscDyes[index].Name), t.Index, (float)slot, (float)t.TPlayer.miscDyes[index].prefix);
-                NetMessage.SendData((int)PacketTypes.PlayerSlot, t.Index, -1, NetworkText.FromLiteral(t.TPlayer.miscDyes[index].Name), t.Index, (float)slot, (float)t.TPlayer.miscDyes[index].prefix);
+                NetMessage.SendData((int)PacketTypes.PlayerSlot, -1, -1, NetworkText.FromLiteral(t.TPlayer.miscDyes[index].Name), t.Index, slot, t.TPlayer.miscDyes[index].prefix);
+                NetMessage.SendData((int)PacketTypes.PlayerSlot, t.Index, -1, NetworkText.FromLiteral(t.TPlayer.miscDyes[index].Name), t.Index, slot, t.TPlayer.miscDyes[index].prefix);
 
             }
         }
