@@ -37,8 +37,8 @@ namespace re
                     };
                     break;
                 case "sqlite":
-                    string sql = Path.Combine(TShock.SavePath, "tshock.sqlite");
-                    db = new Mono.Data.Sqlite.SqliteConnection(string.Format("uri=file://{0},Version=3", sql));
+                    string path = Path.Combine(TShock.SavePath, "tshock.sqlite");
+                    db = new Mono.Data.Sqlite.SqliteConnection(string.Format("uri=file://{0},Version=3", path));
                     break;
             }
             SqlTableCreator sqlcreator = new SqlTableCreator(db,
