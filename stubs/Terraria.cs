@@ -43,10 +43,6 @@ namespace Terraria
         {
         }
     }
-
-    public static class Wiring
-    {
-    }
 }
 
 namespace Terraria.ID

@@ -7,7 +7,6 @@ using TerrariaApi.Server;
 using TShockAPI;
 using TShockAPI.DB;
 using System.IO;
-using static Terraria.Wiring;
 using Terraria.Localization;
 
 namespace Recovery
